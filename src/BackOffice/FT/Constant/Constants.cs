@@ -1,0 +1,8 @@
+namespace FT.Constant
+{
+    public static class Constants
+    {
+        public const string C_S_NSDL = "NSDL";
+        public const string C_S_CDSL = "CDSL";
+    }
+}
