@@ -28,6 +28,7 @@ namespace BackOffice.Tests
         [InlineData("BSE", TwoScrips, "Depository should be either NSDL or CDSL. Kindly contact the Administrator")]
         [InlineData("NSDL", "", "Scrip details not found.")]
         [InlineData("CDSL", "[{\"ISIN\":\"INE999Z01019\",\"Quantity\":1}]", "Kindly check configuration or Records not found for Revokation")]
+        [InlineData("NSDL", "[{\"ISIN\"", "Something went wrong. Kindly contact the Administrator")]
         public async Task RefusalsShowTheirMessage(string depository, string scripDetails, string message)
         {
             string page = await Open(depository, scripDetails);
