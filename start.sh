@@ -6,9 +6,10 @@ cd "$(dirname "$0")"
 ROOT=$PWD SITE=$PWD/src/BackOffice
 setting() { sed -n "s/.*key=\"$1\" value=\"\([^\"]*\)\".*/\1/p" "$SITE/Web.config"; }
 
-if ! command -v mono fastcgi-mono-server4 nginx mariadbd openssl curl >/dev/null; then
+PACKAGES="mono-complete mono-fastcgi-server4 nginx-light mariadb-server openssl curl"
+if ! dpkg -s $PACKAGES >/dev/null 2>&1; then
     apt-get update -qq
-    DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mono-complete mono-fastcgi-server4 nginx-light mariadb-server openssl curl >/dev/null
+    DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $PACKAGES >/dev/null
 fi
 
 service mariadb start >/dev/null
