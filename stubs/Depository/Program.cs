@@ -24,6 +24,7 @@ class Program
         HttpListener listener = new HttpListener();
         listener.Prefixes.Add(args[0]);
         listener.Start();
+        X509Certificate2 brokerCertificate = new X509Certificate2(args[2]);
         Console.WriteLine("Depository stand-in listening on " + args[0]);
         while (true)
         {
@@ -34,7 +35,7 @@ class Program
             string answer;
             try
             {
-                answer = cdsl ? CancelTransaction(body, args[1]) : NsdlRevoke(request, body, new X509Certificate2(args[2]));
+                answer = cdsl ? CancelTransaction(body, args[1]) : NsdlRevoke(request, body, brokerCertificate);
             }
             catch (Exception ex)
             {
