@@ -3,7 +3,7 @@
 # the site (mono-fastcgi-server4 behind nginx on 127.0.0.1:8080) and the depository stand-in (127.0.0.1:9100).
 set -euo pipefail
 cd "$(dirname "$0")"
-ROOT=$PWD SITE=$PWD/src/BackOffice
+SITE=$PWD/src/BackOffice
 setting() { sed -n "s/.*key=\"$1\" value=\"\([^\"]*\)\".*/\1/p" "$SITE/Web.config"; }
 
 PACKAGES="mono-complete mono-fastcgi-server4 nginx-light mariadb-server openssl curl"
