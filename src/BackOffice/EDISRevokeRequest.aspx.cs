@@ -52,7 +52,7 @@ public partial class EDISRevokeRequest : System.Web.UI.Page
     private string strCDSLEncryptionKey = "";
     private string strCDSLBrokerOrdrNo = "";
     public string strRequestUrl = "";
-    private Random objRndm = new Random();
+    private Random objRndm = new Random(Guid.NewGuid().GetHashCode());
     public string strTransactionType = "";
     public string strVersion = "1.0";
     public string strReqparams = string.Empty;
@@ -159,7 +159,7 @@ public partial class EDISRevokeRequest : System.Web.UI.Page
                     strBrokerOrdrNo = strUserCode + GetTime();
                     strRequestTime = (strDepository.ToUpper() == Constant.Constants.C_S_NSDL) ? DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "+0530"
                 : DateTime.Now.ToString("ddMMyyyyHHmmss");
-                    strUserId = strUserId != "" ? strUserId : Convert.ToString(Session["UserId"]);
+                    strUserId = !string.IsNullOrEmpty(strUserId) ? strUserId : Convert.ToString(Session["UserId"]);
                     strUniqueRefNo += strUserId.Length > 6 ? strUserId.Substring(0, 6) : strUserId;
                     strUniqueRefNo += strBrokerDpId.Length > 6 ? strBrokerDpId.Substring(0, 6) : strBrokerDpId;
                     strUniqueRefNo += GetTime();
@@ -298,7 +298,7 @@ public partial class EDISRevokeRequest : System.Web.UI.Page
                         string respBody = "";
 
                         HttpWebRequest httpConStatus = null;
-                        ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(customXertificateValidation);
+                        ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(customXertificateValidation);
                         ServicePointManager.Expect100Continue = true;
                         ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                         ServicePointManager.DefaultConnectionLimit = 9999;
@@ -510,7 +510,7 @@ public partial class EDISRevokeRequest : System.Web.UI.Page
     }
     private string RandomString(int length)
     {
-        Random random = new Random();
+        Random random = new Random(Guid.NewGuid().GetHashCode());
         return new string(Enumerable.Repeat("0123456789", length)
             .Select(s => s[random.Next(s.Length)]).ToArray());
     }

@@ -15,12 +15,12 @@ namespace BackOffice.Tests
         private const string TwoScrips = "[{\"ISIN\":\"INE012A01025\",\"Quantity\":90},{\"ISIN\":\"INE836A01035\",\"Quantity\":5}]";
         private static readonly HttpClient client = new HttpClient();
 
-        private static Task<string> Open(string depository, string scripDetails, string productCode = "WAVE", string theme = "", string reqId = "T1")
+        private static Task<string> Open(string depository, string scripDetails, string productCode = "WAVE", string theme = "", string reqId = "T1", string userId = "U1")
         {
             bool cdsl = depository == "CDSL";
             string query = "depository=" + depository + "&userCode=U1&managerIP=&dpId=" + (cdsl ? "12081600" : "IN300214")
                 + "&clientId=" + (cdsl ? "1208160000012345" : "10000001") + "&channel=WEB&productCode=" + productCode
-                + "&theme=" + theme + "&userId=U1&groupId=HO&reqId=" + reqId + "&scripDetails=" + Uri.EscapeDataString(scripDetails);
+                + "&theme=" + theme + (userId == null ? "" : "&userId=" + userId) + "&groupId=HO&reqId=" + reqId + "&scripDetails=" + Uri.EscapeDataString(scripDetails);
             return client.GetStringAsync(Site + "EDISRevokeRequest.aspx?" + query);
         }
 
@@ -51,10 +51,12 @@ namespace BackOffice.Tests
             Assert.Contains("reqId=" + reqId, File.ReadAllText("../../../../../src/BackOffice/Logs/ErrorLog.log"));
         }
 
-        [Fact]
-        public async Task NsdlRevocationShowsStatusAndStandInAnswer()
+        [Theory]
+        [InlineData("U1")]
+        [InlineData(null)] // no userId: the session's is taken
+        public async Task NsdlRevocationShowsStatusAndStandInAnswer(string userId)
         {
-            string page = await Open("NSDL", TwoScrips);
+            string page = await Open("NSDL", TwoScrips, userId: userId);
 
             Assert.Contains("<span id=\"revokeStatus\">True</span>", page);
             Assert.Contains("&quot;numOfSecurities&quot;: 2", page);
