@@ -298,7 +298,7 @@ public partial class EDISRevokeRequest : System.Web.UI.Page
                         string respBody = "";
 
                         HttpWebRequest httpConStatus = null;
-                        ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(customXertificateValidation);
+                        ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(customCertificateValidation);
                         ServicePointManager.Expect100Continue = true;
                         ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                         ServicePointManager.DefaultConnectionLimit = 9999;
@@ -504,7 +504,7 @@ public partial class EDISRevokeRequest : System.Web.UI.Page
         return orderId;
     }
 
-    private bool customXertificateValidation(Object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors error)
+    private bool customCertificateValidation(Object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors error)
     {
         return error == SslPolicyErrors.None;
     }
