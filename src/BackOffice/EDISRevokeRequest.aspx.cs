@@ -172,7 +172,7 @@ public partial class EDISRevokeRequest : System.Web.UI.Page
             if (strScripDetails.Length > 0)
             {
                 scripArr = JArray.Parse(strScripDetails);
-                xmldata = GenericMethods.CreateScripXMDetailsXML(scripArr);
+                xmldata = GenericMethods.CreateScripDetailsXML(scripArr);
             }
             else
             {

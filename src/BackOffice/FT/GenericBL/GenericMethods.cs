@@ -21,7 +21,7 @@ namespace FT.GenericBL
         }
 
         /// <summary>The scrips as &lt;Scrips&gt;&lt;Scrip&gt;&lt;ISIN&gt;…&lt;/ISIN&gt;…&lt;/Scrip&gt;&lt;/Scrips&gt;, one element per field.</summary>
-        public static string CreateScripXMDetailsXML(JArray scrips)
+        public static string CreateScripDetailsXML(JArray scrips)
         {
             return new XElement("Scrips", scrips.Select(scrip => new XElement("Scrip",
                 ((JObject)scrip).Properties().Select(field => new XElement(field.Name, (string)field.Value)))))
