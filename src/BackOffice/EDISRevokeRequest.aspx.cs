@@ -212,7 +212,7 @@ public partial class EDISRevokeRequest : System.Web.UI.Page
 
                     string getUtcTime = GetTime();
 
-                    string sBrokerCancelOrdrNo = GenericMethods.GenarateEDISUniqueRefNo(strRequestorID, (Convert.ToString(scripArr.Count))) + getUtcTime.Substring(getUtcTime.Length - 3);
+                    string sBrokerCancelOrdrNo = GenericMethods.GenarateEDISUniqueRefNo(strRequestorID, Convert.ToString(scripArr.Count)) + getUtcTime.Substring(getUtcTime.Length - 3);
 
                     sTransactionRefNo = RandomString(16);
                     edisObj.transactionRefNo = sTransactionRefNo;
@@ -264,8 +264,7 @@ public partial class EDISRevokeRequest : System.Web.UI.Page
                         edisObj.orderDtls.numOfSecurities = scripArr.Count;
                         for (int i = 0; i < scripArr.Count; i++)
                         {
-                            int j = i;
-                            scripDtls = JObject.FromObject(new { secId = j++, secCode = Convert.ToString(scripArr[i]["ISIN"]), qty = Convert.ToString(scripArr[i]["Quantity"]) });
+                            scripDtls = JObject.FromObject(new { secId = i, secCode = Convert.ToString(scripArr[i]["ISIN"]), qty = Convert.ToString(scripArr[i]["Quantity"]) });
                             edisObj.orderDtls.secDtls.Add(scripDtls);
                             scripDtls = null;
                         }
@@ -292,8 +291,7 @@ public partial class EDISRevokeRequest : System.Web.UI.Page
                         ErrorLog.WriteLog("EDISRevokeRequest.aspx", "PageLoad", "EDIS Revocation request URL (NSDL) : " + sbOrdrDtls.ToString()
                             + " Request body : " + strOrdrDtls);
 
-                        string sDigAgent = sbOrdrDtls.ToString();
-                        strDigSign = GenericMethods.DigitalSign(ConfigManager.SSL_CERT_NAME, ConfigManager.SSL_CERT_PWD, sDigAgent);
+                        strDigSign = GenericMethods.DigitalSign(ConfigManager.SSL_CERT_NAME, ConfigManager.SSL_CERT_PWD, sbOrdrDtls.ToString());
 
                         string respBody = "";
 
@@ -319,7 +317,7 @@ public partial class EDISRevokeRequest : System.Web.UI.Page
                         finally
                         {
                             if (streamWriter != null)
-                                ((IDisposable)streamWriter).Dispose();
+                                streamWriter.Dispose();
                         }
 
                         HttpWebResponse httpResponse = (HttpWebResponse)httpConStatus.GetResponse();
@@ -338,13 +336,13 @@ public partial class EDISRevokeRequest : System.Web.UI.Page
                             catch (Exception ex)
                             {
                                 strRevokeReqStatus = "False";
-                                ErrorLog.WriteLog("EDISRevokeRequest.aspx.cs", "Page_Load", "EDIS NSDL Revok Request Exception: " + ex.Message.ToString());
+                                ErrorLog.WriteLog("EDISRevokeRequest.aspx.cs", "Page_Load", "EDIS NSDL Revok Request Exception: " + ex.Message);
                             }
                         }
                         finally
                         {
                             if (streamReader != null)
-                                ((IDisposable)streamReader).Dispose();
+                                streamReader.Dispose();
                         }
                     }
                     else
@@ -368,8 +366,7 @@ public partial class EDISRevokeRequest : System.Web.UI.Page
                 if (!string.IsNullOrWhiteSpace(strScripDetails) && strPath.Length > 0 && responseData != null &&
                     responseData.Tables.Count > 0 && responseData.Tables[0].Rows.Count > 0)
                 {
-                    int nRecordCount = 0;
-                    nRecordCount = Convert.ToInt32(responseData.Tables[1].Rows[0]["nRecordCount"]);
+                    int nRecordCount = Convert.ToInt32(responseData.Tables[1].Rows[0]["nRecordCount"]);
 
                     EDISCDSLRevokeRequest cdslRevoke = new EDISCDSLRevokeRequest();
                     cdslRevoke.DPId = strDPId;
@@ -484,18 +481,18 @@ public partial class EDISRevokeRequest : System.Web.UI.Page
             divedis.Visible = false;
             strMessage = "Something went wrong. Kindly contact the Administrator";
             divMessage.Visible = true;
-            ErrorLog.WriteLog("EDISRevokRequest.aspx", "Page_Load", "EDIS Revok Request Exception: " + ex.Message.ToString());
+            ErrorLog.WriteLog("EDISRevokRequest.aspx", "Page_Load", "EDIS Revok Request Exception: " + ex.Message);
         }
     }
 
     private string GetTime()
     {
-        int sd = Convert.ToInt32(DateTime.Now.Day.ToString());
-        int sm = Convert.ToInt32(DateTime.Now.Month.ToString());
-        int sy = Convert.ToInt32(DateTime.Now.Year.ToString());
-        int sh = Convert.ToInt32(DateTime.Now.Hour.ToString());
-        int smin = Convert.ToInt32(DateTime.Now.Minute.ToString());
-        int ss = Convert.ToInt32(DateTime.Now.Second.ToString());
+        int sd = DateTime.Now.Day;
+        int sm = DateTime.Now.Month;
+        int sy = DateTime.Now.Year;
+        int sh = DateTime.Now.Hour;
+        int smin = DateTime.Now.Minute;
+        int ss = DateTime.Now.Second;
 
         DateTime dc = new DateTime(sy, sm, sd, sh, smin, ss);
         DateTime dOrigin = new DateTime(1970, 1, 1, 0, 0, 0);
