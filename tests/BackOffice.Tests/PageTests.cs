@@ -8,7 +8,7 @@ using Xunit;
 
 namespace BackOffice.Tests
 {
-    /// <summary>The page's jobs through the running site (./start.sh), as a trading front end opens it.</summary>
+    /// <summary>The page's revocations, look and refusals through the running site (./start.sh), as a trading front end opens it.</summary>
     public class PageTests
     {
         private const string Site = "http://127.0.0.1:8080/";
