@@ -507,8 +507,7 @@ public partial class EDISRevokeRequest : System.Web.UI.Page
     }
     private string RandomString(int length)
     {
-        Random random = objRndm;
         return new string(Enumerable.Repeat("0123456789", length)
-            .Select(s => s[random.Next(s.Length)]).ToArray());
+            .Select(s => s[objRndm.Next(s.Length)]).ToArray());
     }
 }
